@@ -4,7 +4,6 @@ using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.VisualBasic;
 using System;
 using My;
-using My.Resources;
 using System.Runtime.CompilerServices;
 using static Microsoft.VisualBasic.FileSystem;
 using System.Data.OleDb;
@@ -12,7 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 
 [StandardModule]
-internal sealed class L_Отчёты
+internal sealed partial class L_Отчёты
 {
     [MethodImpl(MethodImplOptions.NoOptimization | MethodImplOptions.NoInlining)]
     public static void L_Форма_15_ФГИС_лесн(string mySub, string myLesn)

@@ -8,8 +8,7 @@ using Microsoft.VisualBasic.CompilerServices;
 
 namespace _0_ГЛР_ОИП_24
 {
-    [StandardModule]
-    internal sealed class L_Отчёты
+    internal sealed partial class L_Отчёты
     {
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
         public static void L_Форма_9_ФГИС_лесн(string mySub, string myLesn)
