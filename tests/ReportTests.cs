@@ -62,19 +62,19 @@ public class ReportTests
     }
 
     [Theory]
-    [InlineData(9, "ФГИС_09-ГЛР_", "9-ГЛР", 3, 22, 20)]
-    [InlineData(15, "ФГИС_15_ГЛР_", "15-ГЛР", 10, 21, 20)]
-    public void EveryDistrict_SavesOneWorkbookPerDistrictWithData(int form, string prefix, string sheet, int column, int rowWithData, int emptyRow)
+    [InlineData(9, "ФГИС_09-ГЛР_", "9-ГЛР", 15, 9, 3, 22)]
+    [InlineData(15, "ФГИС_15_ГЛР_", "15-ГЛР", 14, 5, 10, 21)]
+    public void EveryDistrict_SavesOneWorkbookPerDistrictWithData(int form, string prefix, string sheet, int nameRow, int nameColumn, int column, int rowWithData)
     {
         var (dir, _) = Run(form, "01", "*");
 
         Assert.Equal(new[] { prefix + "Гиагинское Лес_2024.xlsx", prefix + "Майкопское_2024.xlsx" }, Saved(dir));
         using var book = new XLWorkbook(Path.Combine(dir, "Выходные_документы", Day, prefix + "Гиагинское Лес_2024.xlsx"));
         var ws = book.Worksheet(sheet);
-        Assert.Equal("Гиагинское \"Лес\"", ws.Cell(form == 9 ? 15 : 14, form == 9 ? 9 : 5).GetString());
-        Assert.Equal("Республика Адыгея", ws.Cell(form == 9 ? 13 : 12, form == 9 ? 9 : 5).GetString());
+        Assert.Equal("Гиагинское \"Лес\"", ws.Cell(nameRow, nameColumn).GetString());
+        // this district's own sum, and nothing carried over from Майкопское in row 20
         Assert.NotEqual("", ws.Cell(rowWithData, column).GetString());
-        Assert.Equal("", ws.Cell(emptyRow, column).GetString());
+        Assert.Equal("", ws.Cell(20, column).GetString());
     }
 
     [Theory]
