@@ -51,6 +51,7 @@ internal sealed partial class L_Отчёты
             // проверка наличия файла шаблона
             if (Dir(strFile, FileAttribute.Normal) == "")
             {
+                cnBD.Close();
                 Interaction.MsgBox("В текущей директории не найден файл шаблона " + nameFile, MsgBoxStyle.OkOnly);
                 return;
             }
@@ -63,6 +64,7 @@ internal sealed partial class L_Отчёты
             // through ?? "".
             if ((mySub ?? "") == ("") | (myLesn ?? "") == (""))
             {
+                cnBD.Close();
                 Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!", MsgBoxStyle.OkOnly);
                 return;
             }
@@ -225,6 +227,7 @@ internal sealed partial class L_Отчёты
                 strSQL = "SELECT ПериодОтчета.ДатаОтчета FROM ПериодОтчета;";
                 myOleDbCommand = new OleDbCommand(strSQL, cnBD);
                 L_program.rdr = myOleDbCommand.ExecuteReader();
+                L_program.rdr.Close();
 
                 mdlПараметры.myWS = mywb.Sheets["15-ГЛР"];
                 mdlПараметры.myWS.select();

@@ -195,10 +195,9 @@ namespace _0_ГЛР_ОИП_24
                             L_program.CFRXLOut(mdlПараметры.myWS, strSQL, 24, pair.Key);
                         }
 
-                        // Only the first 30 characters of the district name go into the file name,
-                        // so two districts sharing a 30-character prefix in one period overwrite
-                        // each other's file on the same day.
-                        strFileNameForm = Conversions.ToString(Directory.GetCurrentDirectory() + @"\Выходные_документы\" + strDateXLSX + @"\ФГИС_09-ГЛР_" + L_program.Кавычки(Strings.Left(Conversions.ToString(L_program.rdr[1]), 30)) + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx");
+                        // The whole district name goes into the file name, so districts whose
+                        // names share a beginning get files of their own.
+                        strFileNameForm = Conversions.ToString(Directory.GetCurrentDirectory() + @"\Выходные_документы\" + strDateXLSX + @"\ФГИС_09-ГЛР_" + L_program.Кавычки(Conversions.ToString(L_program.rdr[1])) + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx");
 
                         // Excel refuses longer paths on SaveAs, so the workbook is closed unsaved
                         // and the loop moves on to the next district.
@@ -278,9 +277,9 @@ namespace _0_ГЛР_ОИП_24
                     strSQL = "SELECT ПериодОтчета.ДатаОтчета " +
                              " FROM ПериодОтчета;";
                     objCmdSelectME = new OleDbCommand(strSQL, objCmdSelect);
-                    // This reader is opened but never read, and its place in L_program.rdr is what
-                    // CFRXLOut and later code see next.
+                    // This reader is opened but never read, and is closed before the sums.
                     L_program.rdr = objCmdSelectME.ExecuteReader();
+                    L_program.rdr.Close();
 
                     mdlПараметры.myWS.GetType().InvokeMember("select", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.InvokeMethod, null, mdlПараметры.myWS, new object[0]);
                     foreach (KeyValuePair<int, string> pair in describeObject1)
@@ -309,7 +308,7 @@ namespace _0_ГЛР_ОИП_24
                     }
 
                     //Сохраняем результирующий файл Excel с именем лесничества
-                    strFileNameForm = Conversions.ToString(Directory.GetCurrentDirectory() + @"\Выходные_документы\" + strDateXLSX + @"\ФГИС_09-ГЛР_" + L_program.Кавычки(Strings.Left(strNameLesn, 30)) + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx");
+                    strFileNameForm = Conversions.ToString(Directory.GetCurrentDirectory() + @"\Выходные_документы\" + strDateXLSX + @"\ФГИС_09-ГЛР_" + L_program.Кавычки(strNameLesn) + "_" + My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text + ".xlsx");
                     //При наличии одноименного файла - удаляем его
                     if (Operators.CompareString(FileSystem.Dir(strFileNameForm, FileAttribute.Normal), "", false) != 0)
                     {
