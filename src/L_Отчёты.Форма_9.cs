@@ -79,7 +79,7 @@ namespace _0_ГЛР_ОИП_24
                 }
 
                 //Запускаем Excel 
-                var objExcel = RuntimeHelpers.GetObjectValue(Interaction.CreateObject("Excel.Application"));
+                dynamic objExcel = Interaction.CreateObject("Excel.Application");
                 //Дата (год_месяц_день) группирования выходных файлов
                 string strDateXLSX = Conversions.ToString(DateAndTime.Year(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Month(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Day(DateAndTime.Now));
 
@@ -132,34 +132,23 @@ namespace _0_ГЛР_ОИП_24
                     while (L_program.rdr.Read())
                     {
                         //Открываем Excel
-                        object verifyWb = NewLateBinding.LateGet(objExcel, null, "Workbooks", new object[0], null, null, null);
-                        object[] parametersOpen = { strFileNameTemplateX };
-                        string[] namedParametersOpen = { "filename" };
-                        bool[] copyBackOpen = { true };
-                        object targetOpen = NewLateBinding.LateGet(verifyWb, null, "Open", parametersOpen, namedParametersOpen, null, copyBackOpen);
-                        // The copy-back flag returns the file name Excel may have normalised
-                        // through the by-reference argument.
-                        if (copyBackOpen[0])
-                        {
-                            strFileNameTemplateX = (string)Conversions.ChangeType(RuntimeHelpers.GetObjectValue(parametersOpen[0]), typeof(string));
-                        }
-                        mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(targetOpen);
+                        mdlПараметры.myWB = objExcel.Workbooks.Open(strFileNameTemplateX);
                         // The sheet is taken from ActiveWorkbook, so it relies on the workbook
                         // just opened being the active one.
-                        mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(objExcel.GetType().InvokeMember("ActiveWorkbook", System.Reflection.BindingFlags.GetProperty, null, objExcel, null).GetType().InvokeMember("Sheets", System.Reflection.BindingFlags.GetProperty, null, objExcel.GetType().InvokeMember("ActiveWorkbook", System.Reflection.BindingFlags.GetProperty, null, objExcel, null), new object[] { "9-ГЛР" }));
-                        mdlПараметры.myWS.GetType().InvokeMember("select", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.InvokeMethod, null, mdlПараметры.myWS, new object[0]);
+                        mdlПараметры.myWS = objExcel.ActiveWorkbook.Sheets["9-ГЛР"];
+                        mdlПараметры.myWS.select();
                         //Заполняем шапку ФГИС
                         myLesn = Conversions.ToString(L_program.rdr[0]);
                         strNameLesn = Conversions.ToString(L_program.rdr[1]);
                         // Header cells: row 13 column 9 region, row 15 column 9 district, row 19
                         // column 1 district again, row 10 column 9 reporting period text.
-                        NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 13, 9 }, null, null, null), null, "value", new object[] { strNameSubject }, null, null, false, true);
-                        NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 15, 9 }, null, null, null), null, "value", new object[] { strNameLesn }, null, null, false, true);
-                        NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 19, 1 }, null, null, null), null, "value", new object[] { strNameLesn }, null, null, false, true);
-                        NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 10, 9 }, null, null, null), null, "value", new object[] { My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text }, null, null, false, true);
+                        mdlПараметры.myWS.cells[13, 9].value = strNameSubject;
+                        mdlПараметры.myWS.cells[15, 9].value = strNameLesn;
+                        mdlПараметры.myWS.cells[19, 1].value = strNameLesn;
+                        mdlПараметры.myWS.cells[10, 9].value = My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text;
                         //--------------------
 
-                        mdlПараметры.myWS.GetType().InvokeMember("select", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.InvokeMethod, null, mdlПараметры.myWS, new object[0]);
+                        mdlПараметры.myWS.select();
                         foreach (KeyValuePair<int, string> pair in describeObject1)
                         {
                             //Заполнение колонок
@@ -212,20 +201,13 @@ namespace _0_ГЛР_ОИП_24
                             {
                                 FileSystem.Kill(strFileNameForm);
                             }
-                            object[] parametersSaveAs = { strFileNameForm };
-                            string[] namedParametersSaveAs = { "Filename" };
-                            bool[] copyBackSaveAs = { true };
                             // SaveAs keeps the workbook open under the new name; the close below
                             // still runs in both the saved and the too-long branch.
-                            NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", parametersSaveAs, namedParametersSaveAs, null, copyBackSaveAs, true);
-                            if (copyBackSaveAs[0])
-                            {
-                                strFileNameForm = (string)Conversions.ChangeType(RuntimeHelpers.GetObjectValue(parametersSaveAs[0]), typeof(string));
-                            }
+                            mdlПараметры.myWB.SaveAs(strFileNameForm);
                         }
                         // Closing with false discards changes, so every district starts again from
                         // a fresh copy of the template opened at the top of the loop.
-                        mdlПараметры.myWB.GetType().InvokeMember("close", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.InvokeMethod, null, mdlПараметры.myWB, new object[] { false });
+                        mdlПараметры.myWB.close(false);
                         mdlПараметры.myWS = null;
                         mdlПараметры.myWB = null;
                     }
@@ -236,18 +218,8 @@ namespace _0_ГЛР_ОИП_24
                 else
                 {
                     //Открываем Excel
-                    object verifyWb2 = NewLateBinding.LateGet(objExcel, null, "Workbooks", new object[0], null, null, null);
-                    object[] parametersOpen2 = { strFileNameTemplateX };
-                    string[] namedParametersOpen2 = { "filename" };
-                    bool[] copyBackOpen2 = { true };
-                    object targetOpen2 = NewLateBinding.LateGet(verifyWb2, null, "Open", parametersOpen2, namedParametersOpen2, null, copyBackOpen2);
-                    if (copyBackOpen2[0])
-                    {
-                        strFileNameTemplateX = (string)Conversions.ChangeType(RuntimeHelpers.GetObjectValue(parametersOpen2[0]), typeof(string));
-                    }
-
-                    mdlПараметры.myWB = RuntimeHelpers.GetObjectValue(targetOpen2);
-                    mdlПараметры.myWS = RuntimeHelpers.GetObjectValue(objExcel.GetType().InvokeMember("ActiveWorkbook", System.Reflection.BindingFlags.GetProperty, null, objExcel, null).GetType().InvokeMember("Sheets", System.Reflection.BindingFlags.GetProperty, null, objExcel.GetType().InvokeMember("ActiveWorkbook", System.Reflection.BindingFlags.GetProperty, null, objExcel, null), new object[] { "9-ГЛР" }));
+                    mdlПараметры.myWB = objExcel.Workbooks.Open(strFileNameTemplateX);
+                    mdlПараметры.myWS = objExcel.ActiveWorkbook.Sheets["9-ГЛР"];
                     //Находим название субъекта РФ и лесничества
                     strSQL = "Select Словарь_СубъектовРФ.НаименованиеСубъектаРФ, Словарь_Лесничеств.НаименованиеЛесничества " +
                              " FROM Словарь_СубъектовРФ INNER JOIN Словарь_Лесничеств On Словарь_СубъектовРФ.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ " +
@@ -269,10 +241,10 @@ namespace _0_ГЛР_ОИП_24
 
                     L_program.rdr.Close();
 
-                    NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 13, 9 }, null, null, null), null, "value", new object[] { strNameSubject }, null, null, false, true);
-                    NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 15, 9 }, null, null, null), null, "value", new object[] { strNameLesn }, null, null, false, true);
-                    NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 19, 1 }, null, null, null), null, "value", new object[] { strNameLesn }, null, null, false, true);
-                    NewLateBinding.LateSetComplex(NewLateBinding.LateGet(mdlПараметры.myWS, null, "cells", new object[] { 10, 9 }, null, null, null), null, "value", new object[] { My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text }, null, null, false, true);
+                    mdlПараметры.myWS.cells[13, 9].value = strNameSubject;
+                    mdlПараметры.myWS.cells[15, 9].value = strNameLesn;
+                    mdlПараметры.myWS.cells[19, 1].value = strNameLesn;
+                    mdlПараметры.myWS.cells[10, 9].value = My.MyProject.Forms.frmMain.cmbox_ПериодОтчета.Text;
                     My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text = "Заполняется отчёт по " + "\r\n" + strNameLesn;
                     strSQL = "SELECT ПериодОтчета.ДатаОтчета " +
                              " FROM ПериодОтчета;";
@@ -281,7 +253,7 @@ namespace _0_ГЛР_ОИП_24
                     L_program.rdr = objCmdSelectME.ExecuteReader();
                     L_program.rdr.Close();
 
-                    mdlПараметры.myWS.GetType().InvokeMember("select", System.Reflection.BindingFlags.GetProperty | System.Reflection.BindingFlags.InvokeMethod, null, mdlПараметры.myWS, new object[0]);
+                    mdlПараметры.myWS.select();
                     foreach (KeyValuePair<int, string> pair in describeObject1)
                     {
                         //Заполнение колонок
@@ -314,23 +286,16 @@ namespace _0_ГЛР_ОИП_24
                     {
                         FileSystem.Kill(strFileNameForm);
                     }
-                    object[] parametersSaveAsX = { strFileNameForm };
-                    string[] namedParametersSaveAsX = { "Filename" };
-                    bool[] copyBackSaveAsX = { true };
-                    NewLateBinding.LateCall(mdlПараметры.myWB, null, "SaveAs", parametersSaveAsX, namedParametersSaveAsX, null, copyBackSaveAsX, true);
-                    if (copyBackSaveAsX[0])
-                    {
-                        strFileNameForm = (string)Conversions.ChangeType(RuntimeHelpers.GetObjectValue(parametersSaveAsX[0]), typeof(string));
-                    }
+                    mdlПараметры.myWB.SaveAs(strFileNameForm);
                     //Закрываем книгу
-                    NewLateBinding.LateCall(mdlПараметры.myWB, null, "close", new object[0], null, null, null, true);
+                    mdlПараметры.myWB.close();
                     mdlПараметры.myWS = null;
                     mdlПараметры.myWB = null;
                     My.MyProject.Forms.L_Выполнение_ПБ.Close();
                 }
 
                 //Закрываем фоновый Excel
-                NewLateBinding.LateCall(objExcel, null, "quit", new object[0], null, null, null, true);
+                objExcel.quit();
                 objExcel = null;
                 L_program.KillEXCEL_V(true);
 

@@ -5,7 +5,6 @@ namespace _0_ГЛР_ОИП_24.Excel;
 
 using System;
 using System.Dynamic;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using ClosedXML.Excel;
 
@@ -43,7 +42,7 @@ public sealed class Workbooks
     }
 }
 
-// A DynamicObject, so that wb.Sheets[name] through dynamic reaches the indexed property Sheets.
+// A DynamicObject, so that wb.Sheets[name] through dynamic reaches the indexer that gives a sheet.
 public sealed class Workbook : DynamicObject
 {
     private readonly XLWorkbook book;
@@ -53,7 +52,6 @@ public sealed class Workbook : DynamicObject
         this.book = book;
     }
 
-    [IndexerName("Sheets")]
     public Worksheet this[string name] => new Worksheet(book.Worksheet(name));
 
     public override bool TryGetMember(GetMemberBinder binder, out object result)
