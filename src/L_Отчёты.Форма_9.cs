@@ -14,12 +14,12 @@ namespace _0_ГЛР_ОИП_24
         public static void L_Форма_9_ФГИС_лесн(string mySub, string myLesn)
         {
             //Создание подключения к БД
-            OleDbConnection cnBD = new OleDbConnection();
+            OleDbConnection objCmdSelect = new OleDbConnection();
             // strConnBD is a format string into which the database path is placed.
-            cnBD.ConnectionString = string.Format(mdlПараметры.strConnBD, mdlПараметры.strBD);
-            cnBD.Open();
+            objCmdSelect.ConnectionString = string.Format(mdlПараметры.strConnBD, mdlПараметры.strBD);
+            objCmdSelect.Open();
             //Перечень видов использования, для которых заполняются графы 8-16 формы ФГИС
-            Dictionary<int, string> dic = new Dictionary<int, string>()
+            Dictionary<int, string> describeObject1 = new Dictionary<int, string>()
             {
                 {2, "ДревесинаГа"},
                 {3, "Древесина"},
@@ -58,7 +58,7 @@ namespace _0_ГЛР_ОИП_24
                 // that stops the report here.
                 if (Operators.CompareString(FileSystem.Dir(strFileNameTemplateX, FileAttribute.Normal), "", false) == 0)
                 {
-                    cnBD.Close();
+                    objCmdSelect.Close();
                     Interaction.MsgBox("В текущей директории не найден файл шаблона " + strFileNameTemplate);
                     return;
                 }
@@ -73,7 +73,7 @@ namespace _0_ГЛР_ОИП_24
                 // comparisons, which is harmless here.
                 if (Operators.CompareString(mySub, "", false) == 0 | Operators.CompareString(myLesn, "", false) == 0)
                 {
-                    cnBD.Close();
+                    objCmdSelect.Close();
                     Interaction.MsgBox("Не указан субъект или лесничество для формирования отчёта!!!");
                     return;
                 }
@@ -90,7 +90,7 @@ namespace _0_ГЛР_ОИП_24
                     strSQL = "SELECT Словарь_СубъектовРФ.НаименованиеСубъектаРФ " +
                              "FROM Словарь_СубъектовРФ " +
                              " WHERE ((Словарь_СубъектовРФ.КодСубъектаРФ)=?);";
-                    objCmdSelectME = new OleDbCommand(strSQL, cnBD);
+                    objCmdSelectME = new OleDbCommand(strSQL, objCmdSelect);
                     objCmdSelectME.Parameters.AddWithValue("?", mySub);
                     L_program.rdr = objCmdSelectME.ExecuteReader();
                     // Only the first matching name is taken; if the region code is not found the
@@ -112,7 +112,7 @@ namespace _0_ГЛР_ОИП_24
                              " WHERE (((Данные_9ГЛР.КодСубъектаРФ)=?));";
                     //--------------------------
                     int i = 0;
-                    objCmdSelectME = new OleDbCommand(strSQL, cnBD);
+                    objCmdSelectME = new OleDbCommand(strSQL, objCmdSelect);
                     objCmdSelectME.Parameters.AddWithValue("?", mySub);
                     L_program.rdr = objCmdSelectME.ExecuteReader();
                     // This pass only counts the districts and its result i is not read afterwards;
@@ -123,7 +123,7 @@ namespace _0_ГЛР_ОИП_24
                     }
                     L_program.rdr.Close();
                     //--------------------------
-                    objCmdSelectME = new OleDbCommand(strSQL, cnBD);
+                    objCmdSelectME = new OleDbCommand(strSQL, objCmdSelect);
                     objCmdSelectME.Parameters.AddWithValue("?", mySub);
                     L_program.rdr = objCmdSelectME.ExecuteReader();
                     // One workbook is opened, filled, saved and closed per district, so a long
@@ -149,7 +149,7 @@ namespace _0_ГЛР_ОИП_24
                         //--------------------
 
                         mdlПараметры.myWS.select();
-                        foreach (KeyValuePair<int, string> pair in dic)
+                        foreach (KeyValuePair<int, string> pair in describeObject1)
                         {
                             //Заполнение колонок
                             iCol = 1;
@@ -224,7 +224,7 @@ namespace _0_ГЛР_ОИП_24
                     strSQL = "Select Словарь_СубъектовРФ.НаименованиеСубъектаРФ, Словарь_Лесничеств.НаименованиеЛесничества " +
                              " FROM Словарь_СубъектовРФ INNER JOIN Словарь_Лесничеств On Словарь_СубъектовРФ.КодСубъектаРФ = Словарь_Лесничеств.КодСубъектаРФ " +
                              " WHERE (((Словарь_СубъектовРФ.КодСубъектаРФ)=?) AND ((Словарь_Лесничеств.КодЛесничества)=?));";
-                    objCmdSelectME = new OleDbCommand(strSQL, cnBD);
+                    objCmdSelectME = new OleDbCommand(strSQL, objCmdSelect);
                     objCmdSelectME.Parameters.AddWithValue("?", mySub);
                     objCmdSelectME.Parameters.AddWithValue("?", myLesn);
                     L_program.rdr = objCmdSelectME.ExecuteReader();
@@ -248,13 +248,13 @@ namespace _0_ГЛР_ОИП_24
                     My.MyProject.Forms.L_Выполнение_ПБ.LabelFile.Text = "Заполняется отчёт по " + "\r\n" + strNameLesn;
                     strSQL = "SELECT ПериодОтчета.ДатаОтчета " +
                              " FROM ПериодОтчета;";
-                    objCmdSelectME = new OleDbCommand(strSQL, cnBD);
+                    objCmdSelectME = new OleDbCommand(strSQL, objCmdSelect);
                     // This reader is opened but never read, and is closed before the sums.
                     L_program.rdr = objCmdSelectME.ExecuteReader();
                     L_program.rdr.Close();
 
                     mdlПараметры.myWS.select();
-                    foreach (KeyValuePair<int, string> pair in dic)
+                    foreach (KeyValuePair<int, string> pair in describeObject1)
                     {
                         //Заполнение колонок
                         iCol = 1;
@@ -299,7 +299,7 @@ namespace _0_ГЛР_ОИП_24
                 objExcel = null;
                 L_program.KillEXCEL_V(true);
 
-                cnBD.Close();
+                objCmdSelect.Close();
 
                 Interaction.MsgBox("Файлы сохранены в папку " + Directory.GetCurrentDirectory() + @"\Выходные_документы\" + Conversions.ToString(DateAndTime.Year(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Month(DateAndTime.Now)) + "_" + Conversions.ToString(DateAndTime.Day(DateAndTime.Now)));
             }
@@ -308,7 +308,7 @@ namespace _0_ГЛР_ОИП_24
                 // On any failure the connection is closed and Excel processes are ended, but the
                 // progress window and open workbooks are not closed here.
                 ProjectData.SetProjectError(exception);
-                cnBD.Close();
+                objCmdSelect.Close();
                 Interaction.MsgBox(exception.Message);
                 L_program.KillEXCEL_V(true);
                 ProjectData.ClearProjectError();
